@@ -1,0 +1,11 @@
+namespace GalsaTor
+{
+    using System.Windows;
+    using System.Windows.Controls;
+    using System.Windows.Ink;
+    using System.Windows.Media.Animation;
+
+    public class SIAuth
+    {
+    }
+}
