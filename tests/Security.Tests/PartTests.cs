@@ -32,15 +32,7 @@ namespace GalsaTor.Tests
         [Theory]
         [InlineData("001_GalsaTor")]
         [InlineData("002_GalsaTor")]
-        public void StartShowsSplashWithRedirectAddress(string strPart)
-        {
-            Assert.Equal(PartTests.strSplash, this.Run(strPart, "", PartTests.strPage, PartTests.strXap));
-        }
-
-        [Theory]
-        [InlineData("001_GalsaTor")]
-        [InlineData("002_GalsaTor")]
-        public void ClickOpensRedirectAddressInTopWindow(string strPart)
+        public void SplashShowsRedirectAddressAndClickOpensItInTopWindow(string strPart)
         {
             Assert.Equal(PartTests.strSplash + "navigate http://chess.vendor.example/ _top\n", this.Run(strPart, "click hButtonSplash\n", PartTests.strPage, PartTests.strXap));
         }
