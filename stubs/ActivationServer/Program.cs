@@ -36,8 +36,7 @@ namespace ActivationServer
             using (StreamReader hReader = new StreamReader(hStream, Encoding.ASCII))
             {
                 string strRequest = hReader.ReadLine();
-                string strHeader;
-                while (!String.IsNullOrEmpty(strHeader = hReader.ReadLine()))
+                while (!String.IsNullOrEmpty(hReader.ReadLine()))
                 {
                 }
                 byte[] hResponse = Encoding.ASCII.GetBytes("HTTP/1.1 403 Forbidden\r\nContent-Length: 0\r\nConnection: close\r\n\r\n");
